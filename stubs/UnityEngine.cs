@@ -85,7 +85,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform root { get { return (parent == null) ? this : parent.root; } }
-        public bool IsChildOf(Transform other) { return this == other || (parent != null && parent.IsChildOf(other)); }
         public void Rotate(Vector3 eulers) { rotation = rotation * Quaternion.Euler(eulers.x, eulers.y, eulers.z); }
     }
 
@@ -282,8 +281,7 @@ namespace UnityEngine
                 Call(component, "OnGUI");
 
             Input.s_Pressed.Clear();
-            foreach (var obj in s_ToDestroy.ToList())
-                DestroyNow((GameObject)obj);
+            DestroyNow(s_ToDestroy);
             s_ToDestroy.Clear();
         }
 
@@ -292,15 +290,13 @@ namespace UnityEngine
         /// <summary>Destroys every object whose root DontDestroyOnLoad did not mark.</summary>
         public static void UnloadScene()
         {
-            foreach (var obj in s_Objects.Where(o => !s_Kept.Contains(o.transform.root.gameObject)).ToList())
-                DestroyNow(obj);
+            DestroyNow(s_Objects.Where(o => !s_Kept.Contains(o.transform.root.gameObject)));
         }
 
         /// <summary>Destroys everything and resets the host's settings.</summary>
         public static void Clear()
         {
-            foreach (var obj in s_Objects.ToList())
-                DestroyNow(obj);
+            DestroyNow(s_Objects);
             s_ToDestroy.Clear();
             s_Kept.Clear();
             Input.s_Pressed.Clear();
@@ -308,15 +304,24 @@ namespace UnityEngine
             Application.quitRequested = false;
         }
 
-        static void DestroyNow(GameObject target)
+        /// <summary>One pass over the objects for the whole batch; children go with their parent.</summary>
+        static void DestroyNow(IEnumerable<Object> targets)
         {
-            // Children go with their parent.
-            foreach (var obj in s_Objects.Where(o => o.transform.IsChildOf(target.transform)).ToList())
+            var batch = new HashSet<Object>(targets);
+            foreach (var obj in s_Objects.Where(o => HasAncestorIn(o.transform, batch)).ToList())
             {
                 obj.m_Destroyed = true;
                 obj.m_Components.ForEach(c => c.m_Destroyed = true);
-                s_Objects.Remove(obj);
             }
+            s_Objects.RemoveAll(o => o.m_Destroyed);
+        }
+
+        static bool HasAncestorIn(Transform transform, HashSet<Object> batch)
+        {
+            for (; transform != null; transform = transform.parent)
+                if (batch.Contains(transform.gameObject))
+                    return true;
+            return false;
         }
     }
 }
