@@ -32,8 +32,10 @@ namespace VLB_Demos
 
         protected void OnEnable()
         {
-            // Re-enabling any instance takes over Instance, even one that was not the first.
-            Instance = this as T;
+            // Takes Instance back only when it is gone, so a later copy that Awake destroys does not
+            // take it from the first.
+            if (Instance == null)
+                Instance = this as T;
         }
     }
 }

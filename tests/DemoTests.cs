@@ -74,6 +74,7 @@ public class DemoTests
         var copy = new GameObject("Second printer", typeof(CanvasGroup), typeof(PerformancePrinter));
         Engine.Frame(k_Frame);
         Assert.False(copy);
+        Assert.Same(first, PerformancePrinter.Instance);
         Engine.UnloadScene();
         Assert.True(first.gameObject);
 
