@@ -286,7 +286,7 @@ namespace VLB_Demos
                     var component = new GameObject(string.Format("beam_{0}_{1}", i, j), typeof(VolumetricLightBeam), typeof(Rotater)).GetComponent<VolumetricLightBeam>();
                     // Beams spread evenly from -area to +area; a single row or column sits at the
                     // centre, t = 0.5.
-                    component.transform.position = new Vector3(Mathf.Lerp(-areaSizeX, areaSizeX, (countX > 1) ? (float)i / (float)(countX - 1) : 0.5f), 1f, Mathf.Lerp(-areaSizeZ, areaSizeZ, (countY > 1) ? (float)j / (float)(countY - 1) : 0.5f));
+                    component.transform.position = new Vector3(Mathf.Lerp(-areaSizeX, areaSizeX, (countX > 1) ? (float)i / (countX - 1) : 0.5f), 1f, Mathf.Lerp(-areaSizeZ, areaSizeZ, (countY > 1) ? (float)j / (countY - 1) : 0.5f));
                     component.transform.rotation = Quaternion.Euler(0, Random.Range(0, 360), 0);
                     component.transform.localScale = Vector3.one * beamScale;
 
